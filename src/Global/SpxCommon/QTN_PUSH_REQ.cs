@@ -1,0 +1,9 @@
+namespace GoldTrade.Common
+{
+    public class QTN_PUSH_REQ
+    {
+        public  string  marketID;
+        public  string  instID;
+
+    }
+}
