@@ -2,9 +2,8 @@ using System.Collections.Generic;
 
 namespace GoldTrade.Common
 {
-    public struct TGenQuote
+    public partial struct TGenQuote
     {
-        public string InstID; /* 合约代码  [0] InstID */
         public string Name; /* 合约名称  [1] name */
         public string MarketName; /* 市场名称 [2] marketName*/
         public double PreSettle; /* 昨结算价 [3] pc*/
@@ -49,9 +48,8 @@ namespace GoldTrade.Common
         public long sequence;//序号
     }
 
-    public struct TMDQuote
+    public partial struct TMDQuote
     {
-        public string InstID; /* 合约代码  [0] InstID */
         public string Name; //合约中文名
         public string MarketName; /* 市场名称 [2] marketName*/
 
@@ -61,9 +59,4 @@ namespace GoldTrade.Common
         public int lvol3; //大盘指数
     }
 
-
-    public struct TPushData
-    {
-        public List<PushData> pushData;
-    }
 }

@@ -36,7 +36,7 @@ namespace GoldTrade.Common
       public string due_day;
     };
 
-   public struct TGenQuote
+   public partial struct TGenQuote
    {
         // 动态行情发布
        //{定时发布行情取三个字段 lastPrice,change,changePercent
@@ -59,7 +59,7 @@ namespace GoldTrade.Common
        // }
    };
 
-   public struct TMDQuote
+   public partial struct TMDQuote
    {
        public String exhangeID;                 //    交易所ID
        public String InstID;                    //    合约ID

@@ -27,7 +27,7 @@ namespace GoldTrade.Common
         public static void Start()
         {
             if (pushCheckThread == null ||
-                pushCheckThread.ThreadState == ThreadState.Stopped)
+                !pushCheckThread.IsAlive)
             {
                 pushCheckThread = new Thread(pushCheckThreadProc);
                 pushCheckThread.IsBackground = true;

@@ -141,6 +141,7 @@ namespace GoldTrade.Common
                 {
                     throw new DataConnectionArgumentException(String.Format("命令参数输入错误"));
                 }
+                _fieldDescriptors = CheckFields();
             }
             catch (DataConnectionException ex)
             {

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using GoldTrade.Common;
+using Kingstar.Core;
+using Xunit;
+
+namespace GoldTrade.Common.Tests
+{
+    public class ConfigureServiceExTests
+    {
+        public ConfigureServiceExTests()
+        {
+            if (!ConfigureServiceEx.Initialized)
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "GoldTrade-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                ConfigureServiceEx.InitializeService(Path.Combine(dir, "ConfigureEx.xml"));
+            }
+        }
+
+        [Fact]
+        public void SavedValuesComeBackEncryptedFromAFreshLoad()
+        {
+            ConfigureServiceEx.Set("Account", "1001");
+            ConfigureServiceEx.Save();
+
+            string onDisk = File.ReadAllText(ConfigureServiceEx.ConfigureFilePath);
+            Assert.DoesNotContain("Account", onDisk);
+            Assert.DoesNotContain("1001", onDisk);
+
+            ConfigureServiceEx.Set("Account", "2002");
+            ConfigureServiceEx.Load();
+            Assert.Equal("1001", ConfigureServiceEx.Get("Account"));
+        }
+
+        [Fact]
+        public void LoadOfAMissingFileCreatesIt()
+        {
+            File.Delete(ConfigureServiceEx.ConfigureFilePath);
+            ConfigureServiceEx.Load();
+            Assert.True(File.Exists(ConfigureServiceEx.ConfigureFilePath));
+        }
+
+        [Fact]
+        public void GetOfAnUnknownKeyThrows()
+        {
+            Assert.Throws<ConfigureArgumentException>(() => ConfigureServiceEx.Get("NoSuchKey"));
+        }
+
+        [Fact]
+        public void ConfigureChangedFiresOnAChangeOnly()
+        {
+            List<string> changes = new List<string>();
+            ConfigureChangedEventHandler handler = (sender, e) => changes.Add(e.OldValue + ">" + e.NewValue);
+            ConfigureServiceEx.ConfigureChanged += handler;
+            try
+            {
+                ConfigureServiceEx.Set("Theme", "dark");
+                ConfigureServiceEx.Set("Theme", "dark");
+                ConfigureServiceEx.Set("Theme", "light");
+            }
+            finally
+            {
+                ConfigureServiceEx.ConfigureChanged -= handler;
+            }
+            Assert.Equal(new[] { ">dark", "dark>light" }, changes);
+        }
+    }
+}
