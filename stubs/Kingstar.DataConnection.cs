@@ -41,13 +41,14 @@ namespace Kingstar.DataConnection
     {
         private string _fieldName;
         private Type _fieldType;
-        private int _fieldSize;
 
+        /// <summary>
+        /// fieldSize: 字段长度, 代用品不用它
+        /// </summary>
         public FieldDescriptor(string fieldName, Type fieldType, int fieldSize)
         {
             _fieldName = fieldName;
             _fieldType = fieldType;
-            _fieldSize = fieldSize;
         }
 
         public string FieldName
@@ -58,11 +59,6 @@ namespace Kingstar.DataConnection
         public Type FieldType
         {
             get { return _fieldType; }
-        }
-
-        public int FieldSize
-        {
-            get { return _fieldSize; }
         }
     }
 
