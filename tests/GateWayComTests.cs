@@ -36,7 +36,7 @@ namespace GoldTrade.Common.Tests
             PushData data = new PushData();
             data.reqType = 4101;
             data.data = "A|mac|0|4101|";
-            DataPushEventArgs pushed = Gateway.WaitForPush(4101, () =>
+            DataPushEventArgs pushed = Gateway.WaitForPush(4101, data.data, () =>
             {
                 lock (Global.g_PushData.pushData)
                 {

@@ -59,15 +59,15 @@ namespace GoldTrade.Common.Tests
         }
 
         /// <summary>
-        /// 执行 action, 等 DataPushService 交出该请求类型的推送
+        /// 执行 action, 等 DataPushService 交出该请求类型的这一行推送 (之前测试留下的推送不算)
         /// </summary>
-        public static DataPushEventArgs WaitForPush(int requestType, Action action)
+        public static DataPushEventArgs WaitForPush(int requestType, string row, Action action)
         {
             DataPushEventArgs pushed = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             DataPushEventHandler handler = (sender, e) =>
             {
-                if (e.RequestType == requestType)
+                if (e.RequestType == requestType && row.Equals(e.Data.Rows[0]["pushData"]))
                 {
                     pushed = e;
                     done.Set();

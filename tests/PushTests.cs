@@ -82,11 +82,12 @@ namespace GoldTrade.Common.Tests
             ManualResetEventSlim done = new ManualResetEventSlim();
             conn.DataReceived += (sender, e) =>
             {
-                if (received == null)
+                //只取本测试推送的那一行, 之前测试留下的推送不算
+                if (row.Equals(e.Data.Rows[0]["pushData"]))
                 {
                     received = e.Data;
+                    done.Set();
                 }
-                done.Set();
             };
             Gateway.Push(row, QuoteRow("NotListed", "10", "420"));
             Assert.True(done.Wait(5000));
@@ -210,8 +211,9 @@ namespace GoldTrade.Common.Tests
             DataPushService.DataPushed += handler;
             try
             {
-                Assert.NotNull(Gateway.WaitForPush((int)FUN_ID.FID_QuoteSnap_Push, () =>
-                    Gateway.Push(Gateway.Row(FUN_ID.FID_HeartBeat_Test, ""), QuoteRow("AuTD", "10", "1"))));
+                string quote = QuoteRow("AuTD", "10", "1");
+                Assert.NotNull(Gateway.WaitForPush((int)FUN_ID.FID_QuoteSnap_Push, quote, () =>
+                    Gateway.Push(Gateway.Row(FUN_ID.FID_HeartBeat_Test, ""), quote)));
             }
             finally
             {
@@ -241,7 +243,7 @@ namespace GoldTrade.Common.Tests
             }
             finally
             {
-                Assert.NotNull(Gateway.WaitForPush(4102, DataPushService.Start));
+                Assert.NotNull(Gateway.WaitForPush(4102, data.data, DataPushService.Start));
             }
         }
     }
