@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using GoldTrade.Common;
 using Kingstar.Core;
 using Xunit;
@@ -65,6 +67,43 @@ namespace GoldTrade.Common.Tests
                 ConfigureServiceEx.ConfigureChanged -= handler;
             }
             Assert.Equal(new[] { ">dark", "dark>light" }, changes);
+        }
+
+        [Fact]
+        public void ReadsWaitWhileAnotherThreadWrites()
+        {
+            ConfigureServiceEx.Set("Lock", "free");
+            ManualResetEventSlim writing = new ManualResetEventSlim();
+            ManualResetEventSlim release = new ManualResetEventSlim();
+            //Set 在写锁内通知 ConfigureChanged
+            ConfigureChangedEventHandler handler = (sender, e) =>
+            {
+                if (e.NewValue == "held")
+                {
+                    writing.Set();
+                    release.Wait();
+                }
+            };
+            ConfigureServiceEx.ConfigureChanged += handler;
+            try
+            {
+                Task writer = Task.Run(() => ConfigureServiceEx.Set("Lock", "held"));
+                Assert.True(writing.Wait(5000));
+                Task<string> read = Task.Run(() => ConfigureServiceEx.Get("Lock"));
+                Task<string> readOrAdd = Task.Run(() => ConfigureServiceEx.Get("LockDefault", "none"));
+                Assert.False(read.Wait(200));
+                Assert.False(readOrAdd.IsCompleted);
+
+                release.Set();
+                Assert.Equal("held", read.Result);
+                Assert.Equal("none", readOrAdd.Result);
+                writer.Wait();
+            }
+            finally
+            {
+                release.Set();
+                ConfigureServiceEx.ConfigureChanged -= handler;
+            }
         }
     }
 }

@@ -59,6 +59,20 @@ namespace GoldTrade.Common.Tests
         }
 
         /// <summary>
+        /// 不经网关, 直接放入 DataPushService 的推送队列
+        /// </summary>
+        public static void Queue(int requestType, string data)
+        {
+            PushData push = new PushData();
+            push.reqType = requestType;
+            push.data = data;
+            lock (Global.g_PushData.pushData)
+            {
+                Global.g_PushData.pushData.Add(push);
+            }
+        }
+
+        /// <summary>
         /// 执行 action, 等 DataPushService 交出该请求类型的这一行推送 (之前测试留下的推送不算)
         /// </summary>
         public static DataPushEventArgs WaitForPush(int requestType, string row, Action action)

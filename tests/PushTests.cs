@@ -246,5 +246,33 @@ namespace GoldTrade.Common.Tests
                 Assert.NotNull(Gateway.WaitForPush(4102, data.data, DataPushService.Start));
             }
         }
+
+        [Fact]
+        public void AHandlerThatThrowsGetsEachPushOnceAndTheNextPushStillComes()
+        {
+            int calls = 0;
+            DataPushEventHandler handler = (sender, e) =>
+            {
+                if ("A|mac|0|4105|throws|".Equals(e.Data.Rows[0]["pushData"]))
+                {
+                    Interlocked.Increment(ref calls);
+                    throw new InvalidOperationException("handler failed");
+                }
+            };
+            DataPushService.DataPushed += handler;
+            try
+            {
+                Assert.NotNull(Gateway.WaitForPush(4105, "A|mac|0|4105|after|", () =>
+                {
+                    Gateway.Queue(4105, "A|mac|0|4105|throws|");
+                    Gateway.Queue(4105, "A|mac|0|4105|after|");
+                }));
+            }
+            finally
+            {
+                DataPushService.DataPushed -= handler;
+            }
+            Assert.Equal(1, calls);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using GoldTrade.Common;
 using Kingstar.DataConnection;
 using Xunit;
@@ -39,6 +40,21 @@ namespace GoldTrade.Common.Tests
             conn.ExecCommand();
             FieldDescriptor[] fields = conn.GetFieldDescriptors();
             Assert.Equal("pushData", Assert.Single(fields).FieldName);
+        }
+
+        [Fact]
+        public void AClosedConnectionGetsNoPushesUntilOpenedAgain()
+        {
+            SpxConnection conn = new SpxConnection();
+            conn.RequestType = "4104";
+            List<object> received = new List<object>();
+            conn.DataReceived += (sender, e) => received.Add(e.Data.Rows[0]["pushData"]);
+
+            conn.Close();
+            Assert.NotNull(Gateway.WaitForPush(4104, "A|mac|0|4104|closed|", () => Gateway.Queue(4104, "A|mac|0|4104|closed|")));
+            conn.Open();
+            Assert.NotNull(Gateway.WaitForPush(4104, "A|mac|0|4104|opened|", () => Gateway.Queue(4104, "A|mac|0|4104|opened|")));
+            Assert.Equal(new object[] { "A|mac|0|4104|opened|" }, received);
         }
     }
 }

@@ -9,8 +9,8 @@ namespace GoldTrade.Common
 {
     internal class ConfiguresEX
     {
-        private const int ATTR_ReadTimeOut = 0;
-        private const int ATTR_WriteTimeOut = 0;
+        private const int ATTR_ReadTimeOut = Timeout.Infinite;
+        private const int ATTR_WriteTimeOut = Timeout.Infinite;
 
         private static ReaderWriterLock _rwLock = new ReaderWriterLock();
         private Dictionary<string, string> _configures = new Dictionary<string, string>();
@@ -37,7 +37,7 @@ namespace GoldTrade.Common
 
         public string Get(string configure, string defaultValue)
         {
-            _rwLock.AcquireWriterLock(0);
+            _rwLock.AcquireWriterLock(ATTR_WriteTimeOut);
 
             try
             {
@@ -74,7 +74,7 @@ namespace GoldTrade.Common
         public bool Remove(string configure)
         {
             bool removed = false;
-            _rwLock.AcquireWriterLock(0);
+            _rwLock.AcquireWriterLock(ATTR_WriteTimeOut);
 
             try
             {
@@ -123,7 +123,7 @@ namespace GoldTrade.Common
         {
             get
             {
-                _rwLock.AcquireReaderLock(0);
+                _rwLock.AcquireReaderLock(ATTR_ReadTimeOut);
 
                 try
                 {
@@ -137,7 +137,7 @@ namespace GoldTrade.Common
 
             set
             {
-                _rwLock.AcquireWriterLock(0);
+                _rwLock.AcquireWriterLock(ATTR_WriteTimeOut);
 
                 try
                 {

@@ -825,7 +825,7 @@ namespace GoldTrade.Common
             KSI_GetMacAddress_M(out mac);
             KSI_GetIPAddress_M(out ip);
 
-            bInit = true;
+            bInit = (nRet == 0);
 
             return nRet;
         }

@@ -394,6 +394,7 @@ public class Global
              if (ret != 0)
              {
 			     Kingstar.Core.LoggingService.Fatal("网关初始化失败:"+ ret.ToString());
+                 return ret;
              }
         }
 		Kingstar.Core.LoggingService.Debug("网关初始化成功");

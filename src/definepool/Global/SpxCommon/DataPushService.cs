@@ -110,7 +110,14 @@ namespace GoldTrade.Common
         {
             if (DataPushed != null)
             {
-                DataPushed(null, e);
+                try
+                {
+                    DataPushed(null, e);
+                }
+                catch (Exception ex)
+                {
+                    Console.Write(ex.Message);
+                }
             }
         }
 

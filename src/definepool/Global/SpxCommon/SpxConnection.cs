@@ -92,6 +92,8 @@ namespace GoldTrade.Common
             try
             {
                 _state = DataConnectionState.Opened;
+                DataPushService.DataPushed -= new DataPushEventHandler(DataPushService_DataPushed);
+                DataPushService.DataPushed += new DataPushEventHandler(DataPushService_DataPushed);
             }
             catch (DataConnectionException ex)
             {
@@ -108,6 +110,7 @@ namespace GoldTrade.Common
             try
             {
                 _state = DataConnectionState.Closed;
+                DataPushService.DataPushed -= new DataPushEventHandler(DataPushService_DataPushed);
             }
             catch (Exception e)
             {
@@ -120,6 +123,8 @@ namespace GoldTrade.Common
             try
             {
                 _state = DataConnectionState.Opened;
+                DataPushService.DataPushed -= new DataPushEventHandler(DataPushService_DataPushed);
+                DataPushService.DataPushed += new DataPushEventHandler(DataPushService_DataPushed);
                 OnConnectionReseted(null);
             }
             catch (Exception e)
