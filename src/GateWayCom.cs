@@ -533,12 +533,12 @@ namespace GoldTrade.Common
                             continue;
                         case (int)FUN_ID.FID_QuoteSnap_Push:
                             {
-                                if (szFields[8] == "00")
+                                if (szFields[8] == Global.SPOT)
                                 {
                                     szFields[9] = szFields[10];
                                 }
                                 //延期补偿
-                                if (szFields[8] == "11")
+                                if (szFields[8] == Global.FUTURES)
                                 {
                                     TMDQuote quo = new TMDQuote();
                                     quo.InstID = szFields[6];
@@ -565,7 +565,7 @@ namespace GoldTrade.Common
                                         }
                                     }
                                 }
-                                else if (szFields[8] == "12")
+                                else if (szFields[8] == Global.MinQuote)
                                 {
                                     //秒行情
                                     MinQuote quo = new MinQuote();
@@ -721,7 +721,7 @@ namespace GoldTrade.Common
                             try
                             {
                                 CommandBusService.DispatchAsync(
-                                    100006, 
+                                    CommandBusDefine.cdbGataWayPushMessage, 
                                     null, 
                                     "来自网关的消息: " + szFields[16]);//提醒消息
                              }
@@ -761,7 +761,7 @@ namespace GoldTrade.Common
                                     sztype = "您的账号在异地登陆，您被迫下线！";
 
                                 CommandBusService.Dispatch(
-                                100005,
+                                CommandBusDefine.cdbCustForceOut,
                                 sztype);
                             }
                             catch (System.Exception) { }
@@ -1191,22 +1191,22 @@ namespace GoldTrade.Common
         {
             List<QTN_PUSH_REQ> ReqPushTable = new List<QTN_PUSH_REQ>();
             QTN_PUSH_REQ req1 = new QTN_PUSH_REQ();
-            req1.marketID = "00";
+            req1.marketID = Global.SPOT;
             req1.instID = "*";
             ReqPushTable.Add(req1);
 
             QTN_PUSH_REQ req2 = new QTN_PUSH_REQ();
-            req2.marketID = "10";
+            req2.marketID = Global.DEFER;
             req2.instID = "*";
             ReqPushTable.Add(req2);
 
             QTN_PUSH_REQ req3 = new QTN_PUSH_REQ();
-            req3.marketID = "11";
+            req3.marketID = Global.FUTURES;
             req3.instID = "*";
             ReqPushTable.Add(req3);
 
             QTN_PUSH_REQ req4 = new QTN_PUSH_REQ();
-            req4.marketID = "01";
+            req4.marketID = Global.FORWARD;
             req4.instID = "*";
             ReqPushTable.Add(req4);
             return RegQtnServerPush(ReqPushTable);

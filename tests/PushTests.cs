@@ -160,7 +160,7 @@ namespace GoldTrade.Common.Tests
         public void SystemMessageIsDispatched()
         {
             ManualResetEventSlim done = new ManualResetEventSlim();
-            List<object> args = Subscribe(100006, done);
+            List<object> args = Subscribe(CommandBusDefine.cdbGataWayPushMessage, done);
             string[] fields = new string[13];
             for (int i = 0; i < fields.Length; i++)
             {
@@ -175,7 +175,7 @@ namespace GoldTrade.Common.Tests
         [Fact]
         public void ForceExitTellsWhyTheCustomerIsOut()
         {
-            List<object> args = Subscribe(100005, new ManualResetEventSlim());
+            List<object> args = Subscribe(CommandBusDefine.cdbCustForceOut, new ManualResetEventSlim());
             Gateway.Push(Gateway.Row(FUN_ID.FID_ForceExit_Push, "", "", "", "", ""));
             Gateway.Push(Gateway.Row(FUN_ID.FID_ForceExit_Push, "", "", "G1", "Q10010", "网关退出了"));
             Gateway.Push(Gateway.Row(FUN_ID.FID_ForceExit_Push, "", "", "G1", "1001", "网关退出了"));
