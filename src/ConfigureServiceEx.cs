@@ -23,7 +23,6 @@ namespace GoldTrade.Common
                 byte[] byIV = asciiEncoding.GetBytes(IV_64);
                 System.Security.Cryptography.DESCryptoServiceProvider cryptoProvider =
                     new System.Security.Cryptography.DESCryptoServiceProvider();
-                int i = cryptoProvider.KeySize;
 
                 MemoryStream ms = new MemoryStream();
                 CryptoStream cst = new CryptoStream(ms,
@@ -229,8 +228,6 @@ namespace GoldTrade.Common
 
         public ConfigureDescriptorEx(string configureKey, string configureValue)
         {
-            _configureKey = null;
-            _configureValue = null;
             _configureKey = configureKey;
             _configureValue = configureValue;
         }

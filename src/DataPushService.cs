@@ -72,9 +72,6 @@ namespace GoldTrade.Common
                                {
                                    FieldDescriptor[] fieldDescriptors = CheckFields();
                                    DataTable newDT = CreateDataTable(fieldDescriptors);
-                                   int temp_requestType;
-               
-                                   temp_requestType = Global.g_PushData.pushData[i].reqType;
 
                                    newDT.Rows.Add(
                                     new object[]{
@@ -83,7 +80,7 @@ namespace GoldTrade.Common
 
                                    if (newDT.Rows.Count > 0)
                                    {
-                                       OnDataPushed(new DataPushEventArgs(temp_requestType, newDT));
+                                       OnDataPushed(new DataPushEventArgs(Global.g_PushData.pushData[i].reqType, newDT));
                                    }
                                }
                                Global.g_PushData.pushData.Clear(); 

@@ -694,9 +694,7 @@ namespace GoldTrade.Common
                         case (int)FUN_ID.FID_AnNounce_Push:
                             {
                                 Announcement an = new Announcement();
-                                String _an_title = szFields[8].ToString();
-                                string tmp = _an_title.Substring(0, _an_title.Length - 2);
-                                an._an_title = tmp;
+                                an._an_title = szFields[8].Substring(0, szFields[8].Length - 2);
                                 an._addDate = szFields[11];
                                 an._addTime = szFields[12];
                                 an._seqNo = szFields[9];
@@ -734,8 +732,7 @@ namespace GoldTrade.Common
                             //网关退出消息
                             try
                             {
-                                string szPushdata = szPushData;
-                                String[] szFields1 = szPushdata.Split('|');
+                                String[] szFields1 = szPushData.Split('|');
                                 string sztype = "";
                                       LoggingService.Info("接收到强退信息:" + szPushData);
 

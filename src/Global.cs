@@ -400,8 +400,7 @@ public class Global
 		Kingstar.Core.LoggingService.Debug("网关初始化成功");
          
 
-         List<PushData> stagePushData = new List<PushData>();
-         g_PushData.pushData = stagePushData;
+         g_PushData.pushData = new List<PushData>();
          DataPushService.Start();
 
          bInit = true;

@@ -164,7 +164,7 @@ namespace GoldTrade.Common
 
             if (pos < 100000)
             {
-                data = (Object[])new object[] { (Object)(pos), (Object)(pos + 1), (Object)(pos + 2), (Object)(pos + 3) };
+                data = new object[] { pos, pos + 1, pos + 2, pos + 3 };
                 pos++;
             }
 
