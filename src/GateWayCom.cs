@@ -201,7 +201,7 @@ namespace GoldTrade.Common
         /// </summary>
         public static TOnReadPushData_M RecvPushData = new TOnReadPushData_M(OnReadPushData);
 
-        private static readonly object obj = new object();
+        private static readonly object sendLock = new object();
 
         public struct tagServerInfo
         {
@@ -517,8 +517,8 @@ namespace GoldTrade.Common
                                    IntPtr pBuf, Int32 iLength)
         {
             String szPushData = Marshal.PtrToStringAnsi(pBuf, iLength);
-            String[] szSepretor = szPushData.Split('\0');
-            foreach (String szRow in szSepretor)
+            String[] szRows = szPushData.Split('\0');
+            foreach (String szRow in szRows)
             {
                 String hsRow = szRow.ToString().Trim();
                 if (hsRow != "")
@@ -550,16 +550,16 @@ namespace GoldTrade.Common
                                     quo.lvol3 = Convert.ToInt32(szFields[24]);
                                     lock (Global.g_DeliveryQuote)
                                     {
-                                        bool bInet = false;
+                                        bool bExist = false;
                                         for (int i = 0; i < Global.g_DeliveryQuote.Count; ++i)
                                         {
                                             if (Global.g_DeliveryQuote[i].InstID.CompareTo(quo.InstID) == 0)
                                             {
                                                 Global.g_DeliveryQuote[i] = quo;
-                                                bInet = true;
+                                                bExist = true;
                                             }
                                         }
-                                        if (!bInet)
+                                        if (!bExist)
                                         {
                                             Global.g_DeliveryQuote.Add(quo);
                                         }
@@ -997,8 +997,8 @@ namespace GoldTrade.Common
             out string errmsg)
         {
             int nRet = 0;
-            int g = 0;
-            lock(obj)//保证收发报文顺序，解决直推银行问题
+            int nConID = 0;
+            lock(sendLock)//保证收发报文顺序，解决直推银行问题
             {
                 outdt = new DataTable();
                 if (indt.Rows.Count < 2)
@@ -1012,17 +1012,17 @@ namespace GoldTrade.Common
 
                 if (serverType == (int)SERVER_TYPE.TRADE_SERVER)
                 {
-                    g = g_TradeCon;
+                    nConID = g_TradeCon;
                 }
                 else
                 {
-                    g = g_QtnCon;
+                    nConID = g_QtnCon;
                 }
 
                 //临时更改掉测试网关
                 if (_bUseTestCon)
                 {
-                    g = g_TestCon;
+                    nConID = g_TestCon;
                 }
 
                 Int32 nNeedReSend = 0;//重发次数
@@ -1047,7 +1047,7 @@ namespace GoldTrade.Common
                     }
 
                     string szRetBuff;
-                    nRet = KSI_SendToServer_M(g, nFunctionNum, szReq, out szRetBuff);
+                    nRet = KSI_SendToServer_M(nConID, nFunctionNum, szReq, out szRetBuff);
                     if (nRet == 0)
                     {
                         string[] szRetField = szRetBuff.Split('|');
